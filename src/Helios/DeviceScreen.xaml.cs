@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Helios.Resources;
-using Helios.SpecialItems;
+using SpecialItems;
 
 namespace Helios
 {

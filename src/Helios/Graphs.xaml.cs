@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Helios.Resources;
-using Helios.Types;
 using SpecialItems;
 using Path = System.Windows.Shapes.Path;
 
@@ -21,7 +20,7 @@ namespace Helios
 		/// never changed in this file.
 		/// </summary>
 		private byte monitoring = 0b11111;  //0b00011111
-		private byte curve = (byte)SystemState.Derivations.DII;
+		private byte curve = CurveCode.DII;
 		private ulong showingId;
 		#endregion
 
@@ -138,15 +137,15 @@ namespace Helios
 			graph.Clear();
 			switch (curve)
 			{
-				case (byte)SystemState.Derivations.Spo2:
+				case CurveCode.SPO2:
 					// The trace is 5 units shorter than the control. SpO2 uses full scale 120 with
 					// no offset, and the ECG leads use 400 with a baseline of 20.
 					graph.UpdateGraphVariables(graph.ActualHeight - 5f, graph.ActualWidth, 120f, 0f);
 					break;
 
-				case (byte)SystemState.Derivations.DI:
-				case (byte)SystemState.Derivations.DII:
-				case (byte)SystemState.Derivations.DIII:
+				case CurveCode.DI:
+				case CurveCode.DII:
+				case CurveCode.DIII:
 					graph.UpdateGraphVariables(graph.ActualHeight - 5f, graph.ActualWidth, 400f, 20f);
 					break;
 			}
@@ -156,7 +155,7 @@ namespace Helios
 		{
 			switch (curve)
 			{
-				case (byte)SystemState.Derivations.DI:
+				case CurveCode.DI:
 					maskDIActive.Visibility = Visibility.Visible;
 					maskDIIActive.Visibility = Visibility.Hidden;
 					maskDIIIActive.Visibility = Visibility.Hidden;
@@ -165,7 +164,7 @@ namespace Helios
 					graph.GraphName = Strings.DI;
 					break;
 
-				case (byte)SystemState.Derivations.DII:
+				case CurveCode.DII:
 					maskDIActive.Visibility = Visibility.Hidden;
 					maskDIIActive.Visibility = Visibility.Visible;
 					maskDIIIActive.Visibility = Visibility.Hidden;
@@ -174,7 +173,7 @@ namespace Helios
 					graph.GraphName = Strings.DII;
 					break;
 
-				case (byte)SystemState.Derivations.DIII:
+				case CurveCode.DIII:
 					maskDIActive.Visibility = Visibility.Hidden;
 					maskDIIActive.Visibility = Visibility.Hidden;
 					maskDIIIActive.Visibility = Visibility.Visible;
@@ -183,7 +182,7 @@ namespace Helios
 					graph.GraphName = Strings.DIII;
 					break;
 
-				case (byte)SystemState.Derivations.Spo2:
+				case CurveCode.SPO2:
 					maskDIActive.Visibility = Visibility.Hidden;
 					maskDIIActive.Visibility = Visibility.Hidden;
 					maskDIIIActive.Visibility = Visibility.Hidden;
@@ -217,9 +216,9 @@ namespace Helios
 				btnDIII.IsEnabled = false;
 				btnDIII.Opacity = 0.5;
 
-				if (!curve.Equals((byte)SystemState.Derivations.Spo2))
+				if (!curve.Equals(CurveCode.SPO2))
 				{
-					Curve = (byte)SystemState.Derivations.Spo2;
+					Curve = CurveCode.SPO2;
 				}
 			}
 			else
@@ -237,9 +236,9 @@ namespace Helios
 				btnSPO2.IsEnabled = false;
 				btnSPO2.Opacity = 0.5;
 
-				if (curve.Equals((byte)SystemState.Derivations.Spo2))
+				if (curve.Equals(CurveCode.SPO2))
 				{
-					Curve = (byte)SystemState.Derivations.DII;
+					Curve = CurveCode.DII;
 				}
 			}
 			else
@@ -258,19 +257,19 @@ namespace Helios
 			{
 				if (sender.Equals(btnDI))
 				{
-					Curve = (byte)SystemState.Derivations.DI;
+					Curve = CurveCode.DI;
 				}
 				else if (sender.Equals(btnDII))
 				{
-					Curve = (byte)SystemState.Derivations.DII;
+					Curve = CurveCode.DII;
 				}
 				else if (sender.Equals(btnDIII))
 				{
-					Curve = (byte)SystemState.Derivations.DIII;
+					Curve = CurveCode.DIII;
 				}
 				else if (sender.Equals(btnSPO2))
 				{
-					Curve = (byte)SystemState.Derivations.Spo2;
+					Curve = CurveCode.SPO2;
 				}
 			}
 		
