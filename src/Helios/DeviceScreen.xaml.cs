@@ -1012,7 +1012,7 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.BPM, Convert.ToByte(0), Convert.ToByte(100)), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.SPO2, Convert.ToByte(0), Convert.ToByte(100)), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
                         this.spo2MinEntry.Text = 0.ToString("D1");
 
                         return false;
@@ -1041,7 +1041,7 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.BPM, Convert.ToByte(0), Convert.ToByte(100)), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.SPO2, Convert.ToByte(0), Convert.ToByte(100)), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
                         this.spo2MaxEntry.Text = 100.ToString("D1");
                         return false;
                     }

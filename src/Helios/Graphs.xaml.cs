@@ -415,6 +415,8 @@ namespace Helios
 				// Shown after every option click, even one on the option that is already current.
 				// Only the stored setting changes here.
 				MessageBox.Show(Strings.ResetPlease, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
+				// Tells the main window to close the menu.
+				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Language"));
 			}
 		}
 		#endregion

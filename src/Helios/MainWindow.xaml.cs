@@ -40,6 +40,8 @@ namespace Helios
         {
             Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(ConfigFile.ReadConfig(ConfigFile.ConfigFileType.ApplicationSettings, "Language"));
             InitializeComponent();
+            graphGrid.PropertyChanged += new PropertyChangedEventHandler(GraphEvent);
+            (langMenu.Child as LanguageMenu).PropertyChanged += new PropertyChangedEventHandler(LangMenuChanged);
 
             if (String.IsNullOrWhiteSpace(CommPortName()))
             {
