@@ -65,13 +65,8 @@ namespace Helios.Tests
         [InlineData("pt-BR")]
         public void MessagesAreTranslatedAndColumnNamesAreNot(string culture)
         {
-            foreach (PropertyInfo member in StringMembers)
-            {
-                string english = InCulture("en-US", () => (string)member.GetValue(null));
-                string translated = InCulture(culture, () => (string)member.GetValue(null));
-                if (member.Name.EndsWith("ColumnName") || member.Name == "PaniValueFormat")
-                    Assert.Equal(english, translated);
-            }
+            foreach (PropertyInfo member in StringMembers.Where(p => p.Name.EndsWith("ColumnName") || p.Name == "PaniValueFormat"))
+                Assert.Equal(InCulture("en-US", () => member.GetValue(null)), InCulture(culture, () => member.GetValue(null)));
 
             foreach (string message in new[] { "NotFoundCoordinator", "PatientConflict", "SaveChangesQuestion", "EcgLeadsOff", "LowBattery", "ResetPlease" })
             {
