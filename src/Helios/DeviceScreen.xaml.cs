@@ -101,10 +101,10 @@ namespace Helios
         /// </summary>
         public byte AlarmTypeAToViewer { 
             get { 
-                // Only raw bits 0x02 to 0x20 are passed on. Bits 0x01, 0x08, 0x20 and 0x40 are
-                // then set from the states worked out in CheckAlarms, so monitoring switches and
+                // Only raw bits 0x02, 0x04 and 0x10 are passed on. Bits 0x01, 0x08, 0x20 and 0x40
+                // are then set from the states worked out in CheckAlarms, so monitoring switches and
                 // the suppression rules reach the viewer.
-                byte value = (byte)(alarmTypeA & 0x3E);
+                byte value = (byte)(alarmTypeA & 0x16);
 
                 if (leadsOff) value |= 0x01;
                 if (bpmRangeAlarm) value |= 0x08;
