@@ -92,9 +92,9 @@ namespace Helios
             string boardManufacturer = "USB Serial Port";
             string boardName = "PID_6001";
 
-            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0");
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0"))
 
-            var allPNPDevices = searcher.Get();
+            using (var allPNPDevices = searcher.Get())
 
             foreach (var device in allPNPDevices)
             {
@@ -268,7 +268,7 @@ namespace Helios
                                     {
                                         this.Dispatcher.Invoke(new Action(() =>
                                         {
-                                            if (activeDevices.Count > viewer.PatientNumber)
+                                            if (viewer.PatientNumber >= 0 && activeDevices.Count > viewer.PatientNumber)
                                                 activeDevices[viewer.PatientNumber].LoadPatientInfo();
                                         }));
 
@@ -473,7 +473,7 @@ namespace Helios
 
         DeviceScreen FindDeviceById(ulong id)
         {
-            foreach (DeviceScreen dsm in activeDevices)
+            foreach (DeviceScreen dsm in new List<DeviceScreen>(activeDevices))
             {
                 if (dsm.ID.Equals(id))
                     return dsm;
@@ -513,7 +513,6 @@ namespace Helios
                 // Waits for any viewer package in progress before swapping the list it may be
                 // reading.
                 while (viewer.IsBuildingPackage()) { }
-                activeDevices.Clear();
                 activeDevices = temp;
             }
             else
@@ -926,7 +925,7 @@ namespace Helios
                     {
                         SendPackage(viewer.HomePageTextPack(activeDevices));
                         Thread.Sleep(300);
-                        SendPackage(viewer.HomePageNumbersPack(activeDevices));
+                        SendPackage(viewer.HomePageNumbersPack(new List<DeviceScreen>(activeDevices)));
                         Thread.Sleep(20);
                     }
                     else if (activeDevices.Count > 0)
@@ -975,7 +974,7 @@ namespace Helios
                                     }
 
                                     bool otherPhysAlarmOn = false;
-                                    foreach (DeviceScreen ds1 in activeDevices)
+                                    foreach (DeviceScreen ds1 in new List<DeviceScreen>(activeDevices))
                                     {
                                         if (!ds1.Equals(ds) && ds1.IsAlarmingPhysiological())
                                             otherPhysAlarmOn = true;
