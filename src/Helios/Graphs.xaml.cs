@@ -134,7 +134,6 @@ namespace Helios
 		/// </summary>
 		public void UpdateGraphic()
 		{
-			graph.Clear();
 			switch (curve)
 			{
 				case CurveCode.SPO2:
@@ -149,6 +148,7 @@ namespace Helios
 					graph.UpdateGraphVariables(graph.ActualHeight - 5f, graph.ActualWidth, 400f, 20f);
 					break;
 			}
+			graph.Clear();
 		}
 
 		public void UpdateTabs()

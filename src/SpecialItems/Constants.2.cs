@@ -130,7 +130,7 @@ namespace SpecialItems
         /// <summary>
         /// // Masque pour filtrer le code de la courbe visualisée dans le viewer
         /// </summary>
-        public const byte ViewerMask = (byte)0b1011111;        // on enlève Pani
+        public const byte ViewerMask = (byte)0b0111111;        // on enlève Pani
     }
 
     /// <summary>
