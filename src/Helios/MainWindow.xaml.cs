@@ -93,9 +93,7 @@ namespace Helios
             string boardName = "PID_6001";
 
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0"))
-
             using (var allPNPDevices = searcher.Get())
-
             foreach (var device in allPNPDevices)
             {
                 string deviceName = device["Name"] as string;
