@@ -58,9 +58,9 @@ namespace Helios
             set {
                 this.curve = value;
                 this.configsChanged = true;
-                // The DII timer runs only while a curve other than 4 is selected and ECG is
-                // monitored. After one minute, ReturnToDII sets the curve back to 4.
-                if (!value.Equals(4) && Convert.ToBoolean(monitoring & 0x1)) dIITimer.Start();
+                // The DII timer runs only while a curve other than DII is selected and ECG is
+                // monitored. After one minute, ReturnToDII sets the curve back to DII.
+                if (!value.Equals(CurveCode.DII) && Convert.ToBoolean(monitoring & 0x1)) dIITimer.Start();
                 else dIITimer.Stop();
             }
         }
@@ -153,7 +153,7 @@ namespace Helios
 
                     if (bbMonitorECG)
                     {
-                        if (!curve.Equals(4) && !dIITimer.IsEnabled) dIITimer.Start();
+                        if (!curve.Equals(CurveCode.DII) && !dIITimer.IsEnabled) dIITimer.Start();
                         // ST is brightened only if both ECG and the ST bit are on. Turning ECG off
                         // dims ST no matter what the ST bit says.
                         if (bbMonitorST) this.tbSt.Opacity = 1;
@@ -291,7 +291,7 @@ namespace Helios
         /// <summary>
         /// Selected curve to be visualized
         /// </summary>
-        private byte curve = 4;
+        private byte curve = CurveCode.DII;
                 /// <summary>
         /// Patient's name
         /// </summary>
@@ -517,7 +517,7 @@ namespace Helios
             // at index 0. Copying indexes 7 down to 0 therefore writes the id most significant
             // byte first, the same order the constructor reads it in.
             byte[] tempId = BitConverter.GetBytes(this.id);
-            dataFrame[0] = 0x7E;
+            dataFrame[0] = ZigBee.StartDelimiter;
             dataFrame[1] = 0x00;
             dataFrame[2] = 0x1E;
             dataFrame[3] = 0x10;
@@ -538,7 +538,7 @@ namespace Helios
             dataFrame[15] = 0x00;
             dataFrame[16] = 0x00;
 
-            dataFrame[17] = 0xEA;
+            dataFrame[17] = ZigBee.HeliosDeviceID;
             dataFrame[18] = 0x69;
             dataFrame[19] = 0x6E;
             dataFrame[20] = 0x73;
@@ -596,7 +596,7 @@ namespace Helios
             // is computed after this step, so it covers the adjusted bytes.
             for (int i = 18; i < dataFrame.Length; i++)
             {
-                if (dataFrame[i].Equals(0x7E)) dataFrame[i]++;
+                if (dataFrame[i].Equals(ZigBee.StartDelimiter)) dataFrame[i]++;
             }
 
             // The sum runs from index 3 through the last byte, which is still 0 at this point.
@@ -1866,7 +1866,7 @@ namespace Helios
         {
             // This goes through the Curve setter, which stops the timer and marks the
             // configuration for resending.
-            this.Curve = 4;
+            this.Curve = CurveCode.DII;
 
             if (this.PropertyChanged != null) 
                 this.PropertyChanged(this, new PropertyChangedEventArgs("Curve"));

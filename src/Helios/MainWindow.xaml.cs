@@ -129,8 +129,8 @@ namespace Helios
                     // A frame starts at a 126 byte only when no frame is in progress; inside a
                     // frame a 126 is stored as ordinary data, so a lost byte shifts every later
                     // frame until the count wraps.
-                    if (rxData[i] == 126 && receiveCount == 0)
-                        formatedFrame[0] = 126;
+                    if (rxData[i] == ZigBee.StartDelimiter && receiveCount == 0)
+                        formatedFrame[0] = ZigBee.StartDelimiter;
                     else
                     {
                         receiveCount++;
@@ -143,7 +143,7 @@ namespace Helios
                     if (receiveCount >= 97)
                     {
                         receiveCount = 0;
-                        if (formatedFrame[0] == 126)
+                        if (formatedFrame[0] == ZigBee.StartDelimiter)
                         {
                             // The sender ID is the eight bytes at indices 4..11 read big-endian,
                             // e.g. bytes 00 00 00 00 00 00 01 02 give 258.
@@ -159,7 +159,7 @@ namespace Helios
 
                             // Byte 15 selects the frame kind: 234 is a bedside monitor frame, 77
                             // is a viewer terminal frame; other values are dropped.
-                            if (formatedFrame[15] == 234)
+                            if (formatedFrame[15] == ZigBee.HeliosDeviceID)
                             {
                                 // DecodeData may add devices and rebind the list box, so it must
                                 // run on the UI thread; Invoke blocks this serial thread until it
@@ -204,7 +204,7 @@ namespace Helios
                                         // Curves 64 and 80 are the blood pressure and temperature
                                         // screens, which carry no waveform, so no samples are
                                         // queued for them.
-                                        if (!viewer.BedId.Equals((UInt64)0) && (viewer.Curve != 64 && viewer.Curve != 80))
+                                        if (!viewer.BedId.Equals((UInt64)0) && (viewer.Curve != CurveCode.PANI && viewer.Curve != CurveCode.TEMP))
                                         {
                                             if (viewer.BedId.Equals(ds1.ID))
                                             {
@@ -249,7 +249,7 @@ namespace Helios
                                     }
                                 }
                             }
-                            else if (formatedFrame[15] == 77)
+                            else if (formatedFrame[15] == ZigBee.HeliosViewerID)
                             {
                                 // While no viewer is active, the first viewer frame to arrive
                                 // claims the viewer slot; frames from any other viewer ID are
@@ -273,15 +273,15 @@ namespace Helios
                                         // Entering the room page marks the curve as set by this
                                         // station so the viewer's own curve byte is not taken
                                         // over; returning home clears the curve.
-                                        if(formatedFrame[16] == 76 && viewer.Screen == 72)
+                                        if(formatedFrame[16] == ScreenCodes.Room && viewer.Screen == ScreenCodes.HomePage)
                                             curveChangedByMonitoring = true;
-                                        else if(formatedFrame[16] == 72 && viewer.Screen == 76)
-                                            viewer.Curve = 0;
+                                        else if(formatedFrame[16] == ScreenCodes.HomePage && viewer.Screen == ScreenCodes.Room)
+                                            viewer.Curve = CurveCode.NONE;
 
                                         viewer.Screen = formatedFrame[16];
                                     }
 
-                                    if (viewer.Screen.Equals(76))
+                                    if (viewer.Screen.Equals(ScreenCodes.Room))
                                     {
                                         // Once the viewer reports the same curve as this station
                                         // holds, both pending-change flags are cleared; until then
@@ -297,7 +297,7 @@ namespace Helios
                                         // The patient slot is one-based in the frame and there are
                                         // eight per page, e.g. slot 3 on page 1 gives patient 2 +
                                         // 8 = 10; negative results are clamped to 0.
-                                        if (viewer.Curve == 64 || viewer.Curve == 80)
+                                        if (viewer.Curve == CurveCode.PANI || viewer.Curve == CurveCode.TEMP)
                                             viewer.PatientNumber = ((formatedFrame[24] - 1) + (viewer.Page * 8));
                                         else
                                             viewer.PatientNumber = ((formatedFrame[18] - 1) + (viewer.Page * 8));
@@ -319,7 +319,7 @@ namespace Helios
                                                 if (curveChangedByMonitoring)
                                                     viewer.Curve = ds.Curve;
 
-                                                if (viewer.Curve == 64)
+                                                if (viewer.Curve == CurveCode.PANI)
                                                 {
                                                     // Byte 25 set to 0 asks only for the last stored
                                                     // measurement; any other value carries a new reading
@@ -347,7 +347,7 @@ namespace Helios
                                                         }));
                                                     }
                                                 }
-                                                else if (viewer.Curve.Equals(80))
+                                                else if (viewer.Curve.Equals(CurveCode.TEMP))
                                                 {
                                                     if (formatedFrame[25] == 0)
                                                         SendPackage(viewer.LastTemperatureMeasure(ds, false));
@@ -399,10 +399,10 @@ namespace Helios
                                                 DeviceScreen ds = FindDeviceById(viewer.BedId);
 
                                                 // Leaving the room page resets the previously viewed
-                                                // bed to curve 4 when bit 0 of its monitoring flags
+                                                // bed to DII when bit 0 of its monitoring flags
                                                 // is set and the graph is not showing that bed.
                                                 if ((ds != null) && Convert.ToBoolean(ds.Monitoring & 0x01))
-                                                    ds.Curve = 4;
+                                                    ds.Curve = CurveCode.DII;
                                             }
                                         }
 
@@ -451,7 +451,7 @@ namespace Helios
                 {
                     if (!viewer.IsInactive())
                     {
-                        if (viewer.Screen == 72 || (viewer.Screen == 76 && viewer.BedId.Equals(ds.ID)))
+                        if (viewer.Screen == ScreenCodes.HomePage || (viewer.Screen == ScreenCodes.Room && viewer.BedId.Equals(ds.ID)))
                         {
                             viewer.PatientName = ds.PatientName;
                             viewer.PatientRoom = ds.Room;
@@ -559,18 +559,18 @@ namespace Helios
                 {
                     if (graphGrid.ShowingID.Equals(((DeviceScreen)sender).ID) && graphGrid.Visibility.Equals(Visibility.Visible))
                     {
-                        if (!graphGrid.Curve.Equals((byte)4))
-                            graphGrid.Curve = 4;
+                        if (!graphGrid.Curve.Equals(CurveCode.DII))
+                            graphGrid.Curve = CurveCode.DII;
                     }
 
                     if (!viewer.IsInactive())
                     {
-                        // A curve change made at the monitor moves the viewer to curve 4 unless it
+                        // A curve change made at the monitor moves the viewer to DII unless it
                         // is on a measurement screen, and flags the change as coming from the
                         // device.
-                        if (viewer.BedId.Equals(((DeviceScreen)sender).ID) && !viewer.Curve.Equals((byte)4) && !viewer.Curve.Equals(64) && !viewer.Curve.Equals(80))
+                        if (viewer.BedId.Equals(((DeviceScreen)sender).ID) && !viewer.Curve.Equals(CurveCode.DII) && !viewer.Curve.Equals(CurveCode.PANI) && !viewer.Curve.Equals(CurveCode.TEMP))
                         {
-                            viewer.Curve = 4;
+                            viewer.Curve = CurveCode.DII;
                             curveChangedByDevice = true;
                         }
                     }
@@ -615,8 +615,8 @@ namespace Helios
                                 if (ds.Points.Count > 0)
                                     ds.Points.Clear();
 
-                                if (!(graphGrid.Monitoring & 0x01).Equals(0) && !ds.Curve.Equals(4))
-                                    graphGrid.Curve = 4;
+                                if (!(graphGrid.Monitoring & 0x01).Equals(0) && !ds.Curve.Equals(CurveCode.DII))
+                                    graphGrid.Curve = CurveCode.DII;
                             }
                         }
                         graphGrid.ShowingID = 0;
@@ -660,7 +660,7 @@ namespace Helios
                             {
                                 if (viewer.BedId.Equals(graphGrid.ShowingID))
                                 {
-                                    if (!viewer.Curve.Equals(64) && !viewer.Curve.Equals(80))
+                                    if (!viewer.Curve.Equals(CurveCode.PANI) && !viewer.Curve.Equals(CurveCode.TEMP))
                                     {
                                         if (!ds.Curve.Equals(viewer.Curve))
                                         {
@@ -919,7 +919,7 @@ namespace Helios
             {
                 if (!viewer.IsInactive())
                 {
-                    if (viewer.Screen.Equals(72))
+                    if (viewer.Screen.Equals(ScreenCodes.HomePage))
                     {
                         SendPackage(viewer.HomePageTextPack(activeDevices));
                         Thread.Sleep(300);
@@ -936,7 +936,7 @@ namespace Helios
 
                         if (current != null && !current.IsInactive())
                         {
-                            if (viewer.Screen.Equals(76))
+                            if (viewer.Screen.Equals(ScreenCodes.Room))
                             {
                                 Thread.Sleep((int)current.TimeBetweenUpdates);
 
@@ -945,7 +945,7 @@ namespace Helios
                                 {
                                     if (!curveChangedByMonitoring && !curveChangedByDevice)
                                     {
-                                        if (!viewer.Curve.Equals(64) && !viewer.Curve.Equals(80))
+                                        if (!viewer.Curve.Equals(CurveCode.PANI) && !viewer.Curve.Equals(CurveCode.TEMP))
                                         {
                                             // A curve the viewer chose is applied to the graph if
                                             // it shows that bed, otherwise directly to the device.
@@ -1015,7 +1015,7 @@ namespace Helios
                             {
                                 // Curve 1 samples are drawn offset by 10; all others are inverted
                                 // as 255 minus the sample.
-                                if (ds.Curve.Equals(1))
+                                if (ds.Curve.Equals(CurveCode.SPO2))
                                 {
                                     this.Dispatcher.Invoke(new Action(() =>
                                     {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO.Ports;
 using System.Management;
+using SpecialItems;
 
 namespace Helios
 {
@@ -20,7 +21,7 @@ namespace Helios
 
         private ulong id;
         private byte page;
-        private byte screen = 72;
+        private byte screen = ScreenCodes.HomePage;
         /// <summary>
         /// The queue is only a starting capacity; it grows as needed. Each curve packet takes 68
         /// points.
@@ -70,16 +71,16 @@ namespace Helios
         {
             this.id = 0x00;
             this.page = 0;
-            this.screen = 72;
-            this.curve = 0x00;
+            this.screen = ScreenCodes.HomePage;
+            this.curve = CurveCode.NONE;
         }
 
         public Viewer(ulong id)
         {
             this.id = id;
             this.page = 0;
-            this.screen = 72;
-            this.curve = 0x00;
+            this.screen = ScreenCodes.HomePage;
+            this.curve = CurveCode.NONE;
 
             this.BuildHeader();
         }
@@ -88,8 +89,8 @@ namespace Helios
         {
             this.id = id;
             this.page = page;
-            this.screen = 72;
-            this.curve = 0x00;
+            this.screen = ScreenCodes.HomePage;
+            this.curve = CurveCode.NONE;
 
             this.BuildHeader();
         }
@@ -99,7 +100,7 @@ namespace Helios
             this.id = id;
             this.page = page;
             this.screen = screen;
-            this.curve = 0x00;
+            this.curve = CurveCode.NONE;
 
             this.BuildHeader();
         }
@@ -310,7 +311,7 @@ namespace Helios
 
             // Byte 17 is the packet type; 64 is this pressure packet, 80 temperature, 77 home
             // text, 72 home numbers, 78 room info, 76 curve.
-            analysisPack[17] = 64;
+            analysisPack[17] = FrameCodes.PaniAnswer;
             aux = Int32.Parse(device.PaniDateTime.ToString("dd"));
             analysisPack[18] = (byte)aux;
             aux = Int32.Parse(device.PaniDateTime.ToString("MM"));
@@ -359,7 +360,7 @@ namespace Helios
 
             //Ajustes do tipo Byte stuffing.
             for (int i = 18; i < analysisPack.Length; i++)
-                if (analysisPack[i].Equals(0x7E))
+                if (analysisPack[i].Equals(ZigBee.StartDelimiter))
                     analysisPack[i]++;
 
             //Ajustes de cálculo do checksum.
@@ -393,7 +394,7 @@ namespace Helios
             for (int i = 0; i < this.header.Length; i++)
                 analysisPack[i] = this.header[i];
 
-            analysisPack[17] = 80;
+            analysisPack[17] = FrameCodes.TempAnswer;
 
             // The sum variable holds the date parts here and is reset to zero before the checksum
             // loop below.
@@ -426,7 +427,7 @@ namespace Helios
 
             //Ajustes do tipo Byte stuffing.
             for (int i = 18; i < analysisPack.Length; i++)
-                if (analysisPack[i].Equals(0x7E))
+                if (analysisPack[i].Equals(ZigBee.StartDelimiter))
                     analysisPack[i]++;
 
             //Ajustes de cálculo do checksum.
@@ -455,7 +456,7 @@ namespace Helios
             for (int i = 0; i < this.header.Length; i++)
                 analysisPack[i] = this.header[i];
 
-            analysisPack[17] = 77;
+            analysisPack[17] = FrameCodes.PatientsListText;
 
             // The first list index of the current page; page 2 with 8 devices per page covers
             // indexes 16 to 23.
@@ -541,7 +542,7 @@ namespace Helios
 
             //Ajustes do tipo Byte stuffing.
             for (int i = 18; i < analysisPack.Length; i++)
-                if (analysisPack[i].Equals(0x7E))
+                if (analysisPack[i].Equals(ZigBee.StartDelimiter))
                     analysisPack[i]++;
 
             //Ajustes de cálculo do checksum.
@@ -575,7 +576,7 @@ namespace Helios
             for (int i = 17; i < analysisPack.Length; i++)
                 analysisPack[i] = 0x00;
 
-            analysisPack[17] = 72;
+            analysisPack[17] = FrameCodes.PatientsListNumber;
 
             int frmPacket = this.page * Helios.Viewer.DEVICES_IN_PAGE;
             for (int frm = 0; frm < Helios.Viewer.DEVICES_IN_PAGE; frm++)
@@ -626,7 +627,7 @@ namespace Helios
 
             //Ajustes do tipo Byte stuffing.
             for (int i = 18; i < analysisPack.Length; i++)
-                if (analysisPack[i].Equals(0x7E))
+                if (analysisPack[i].Equals(ZigBee.StartDelimiter))
                     analysisPack[i]++;
 
             //Ajustes de cálculo do checksum.
@@ -659,7 +660,7 @@ namespace Helios
             for (int i = 0; i < this.header.Length; i++)
                 analysisPack[i] = this.header[i];
 
-            analysisPack[17] = 78;
+            analysisPack[17] = FrameCodes.SinglePatientText;
 
             // Accents are replaced first so common Portuguese letters survive ASCII encoding; any
             // other non-ASCII character still becomes '?'.
@@ -723,7 +724,7 @@ namespace Helios
 
             //Ajustes do tipo Byte stuffing.
             for (int i = 18; i < analysisPack.Length; i++)
-                if (analysisPack[i].Equals(0x7E))
+                if (analysisPack[i].Equals(ZigBee.StartDelimiter))
                     analysisPack[i]++;
 
             //Ajustes de cálculo do checksum.
@@ -754,15 +755,15 @@ namespace Helios
             for (int i = 0; i < this.header.Length; i++)
                 analysisPack[i] = this.header[i];
 
-            analysisPack[17] = 76;
+            analysisPack[17] = FrameCodes.SinglePatientNumber;
 
             for (int i = 0; i < 68; i++)
             {
-                if (this.screen.Equals((byte)76))
+                if (this.screen.Equals(ScreenCodes.Room))
                 {
                     // A curve value of 0x40 or 0x50, or an empty queue, writes zeros into the
                     // backup, so a drained queue yields a flat line and never throws from Dequeue.
-                    if ((this.curve.Equals(0x40)) || (this.curve.Equals(0x50)) || (this.points.Count <= 0))
+                    if ((this.curve.Equals(CurveCode.PANI)) || (this.curve.Equals(CurveCode.TEMP)) || (this.points.Count <= 0))
                         this.bkpPoints[i] = 0x00;
                     else
                         this.bkpPoints[i] = this.points.Dequeue();
@@ -776,7 +777,7 @@ namespace Helios
 
             //Ajustes do tipo Byte stuffing.
             for (int i = 18; i < analysisPack.Length; i++)
-                if (analysisPack[i].Equals(0x7E))
+                if (analysisPack[i].Equals(ZigBee.StartDelimiter))
                     analysisPack[i]++;
 
             //Ajustes de cálculo do checksum.
@@ -803,7 +804,7 @@ namespace Helios
             // 0x7E opens each frame. This is why payload bytes from 18 onward that equal 0x7E are
             // bumped to 0x7F: they must never look like a frame start, at the cost of an
             // off-by-one value.
-            this.header[0x00] = 0x7E;
+            this.header[0x00] = ZigBee.StartDelimiter;
             this.header[0x01] = 0x00;
             this.header[0x02] = 0x60;
             this.header[0x03] = 0x10;
