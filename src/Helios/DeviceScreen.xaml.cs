@@ -347,7 +347,7 @@ namespace Helios
         /// <summary>
         /// Points of the selected curve to be plotted in the viewer
         /// </summary>
-        private Queue<byte> points = new Queue<byte>(340);
+        private Queue<byte> points = new Queue<byte>(Constants.PointsQueueCapacity);
         /// <summary>
         /// True if the alarm bell sond is enabled in physiological alarms
         /// </summary>
@@ -466,7 +466,7 @@ namespace Helios
             // A gap longer than 10 s is not taken as a real update interval. The fixed 544 ms is
             // reported instead, so that a device returning after inactivity does not report its
             // idle time.
-            if (ts.TotalMilliseconds > 10000) this.timeBetweenUpdates = 544;
+            if (ts.TotalMilliseconds > 10000) this.timeBetweenUpdates = Constants.CompleteAcquisitionTime;
             else this.timeBetweenUpdates = DateTime.Now.Subtract(this.updateTime).TotalMilliseconds;
             this.updateTime = DateTime.Now;
             // Receiving a packet ends the lost-package state, so HasLostPackage can report the
@@ -693,7 +693,7 @@ namespace Helios
             // DeviceData receives the next packet.
             if (this.synchronized)
             {
-                if (DateTime.Now.Subtract(this.updateTime).TotalMilliseconds > 800 && !this.hasLostPackage)
+                if (DateTime.Now.Subtract(this.updateTime).TotalMilliseconds > Constants.CurveReceptionTimeOut && !this.hasLostPackage)
                 {
                     this.hasLostPackage = true;
                     return true;

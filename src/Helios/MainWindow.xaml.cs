@@ -31,7 +31,7 @@ namespace Helios
         int pointSentToViewer = 0;
         int plottedPoints = 0;
 
-        List<DeviceScreen> activeDevices = new List<DeviceScreen>(12);
+        List<DeviceScreen> activeDevices = new List<DeviceScreen>(Constants.MaximumDevices);
         Viewer viewer = new Viewer();
         
         byte[] formatedFrame = new byte[100];
@@ -180,7 +180,7 @@ namespace Helios
                                         // queue is dropped rather than drawn late.
                                         if (plottedPoints >= 780)
                                         {
-                                            if (ds1.Points.Count >= 340)
+                                            if (ds1.Points.Count >= Constants.PointsQueueCapacity)
                                                 ds1.Points.Clear();
 
                                             plottedPoints = 0;
@@ -189,9 +189,9 @@ namespace Helios
                                         // Each monitor frame carries 68 waveform samples at
                                         // indices 29..96; the queue is capped at 340 samples, five
                                         // frames, by dropping the oldest sample.
-                                        for (int i2 = 0; i2 < 68; i2++)
+                                        for (int i2 = 0; i2 < Constants.PointsPerFrame; i2++)
                                         {
-                                            if (ds1.Points.Count == 340)
+                                            if (ds1.Points.Count == Constants.PointsQueueCapacity)
                                                 ds1.Points.Dequeue();
                                             ds1.Points.Enqueue(formatedFrame[i2 + 29]);
                                         }
@@ -208,9 +208,9 @@ namespace Helios
                                         {
                                             if (viewer.BedId.Equals(ds1.ID))
                                             {
-                                                if (pointSentToViewer >= 340)
+                                                if (pointSentToViewer >= Constants.PointsQueueCapacity)
                                                 {
-                                                    if (viewer.Points.Count >= 340)
+                                                    if (viewer.Points.Count >= Constants.PointsQueueCapacity)
                                                     {
                                                         // Busy-waits until the viewer finishes building a
                                                         // package so the points queue is not cleared while
@@ -224,9 +224,9 @@ namespace Helios
 
                                                 // The viewer queue follows the same 68-sample frames
                                                 // and 340-sample cap as the plot queue.
-                                                for (int i2 = 0; i2 < 68; i2++)
+                                                for (int i2 = 0; i2 < Constants.PointsPerFrame; i2++)
                                                 {
-                                                    if (viewer.Points.Count == 340)
+                                                    if (viewer.Points.Count == Constants.PointsQueueCapacity)
                                                         viewer.Points.Dequeue();
                                                     viewer.Points.Enqueue(formatedFrame[i2 + 29]);
                                                 }
@@ -241,7 +241,7 @@ namespace Helios
                                                 viewer.Points.Clear();
 
                                             pointSentToViewer = 0;
-                                            for (int i2 = 0; i2 < 68; i2++)
+                                            for (int i2 = 0; i2 < Constants.PointsPerFrame; i2++)
                                             {
                                                 viewer.BkpPoints[i2] = 0;
                                             }
@@ -431,7 +431,7 @@ namespace Helios
 
             if (ds == null)
             {
-                if (activeDevices.Count < 12)
+                if (activeDevices.Count < Constants.MaximumDevices)
                 {
                     ds = new DeviceScreen(data);
                     // A new device that is already asking to turn off is never added to the list.
@@ -805,7 +805,7 @@ namespace Helios
                             {
                                 DateTime nowTime1 = DateTime.Now;
                                 TimeSpan diffTime1 = nowTime1.Subtract(dev.UpdateTime);
-                                if (diffTime1.TotalMilliseconds >= 1000)
+                                if (diffTime1.TotalMilliseconds >= Constants.TimeToTurnOff)
                                 {
                                     this.Dispatcher.Invoke(new Action(() =>
                                     {
@@ -850,7 +850,7 @@ namespace Helios
                                         // Later devices get a slot 20 ms apart from the previous
                                         // window's start, e.g. the device at index 4 starts at
                                         // syncRangeMin + 40 ms.
-                                        dev.SyncTime = syncRangeMin.AddMilliseconds((nDevPos - 2) * 20);
+                                        dev.SyncTime = syncRangeMin.AddMilliseconds((nDevPos - 2) * Constants.TimeBetweenTwoDevices);
                                     }
                                     break;
                                 }
@@ -858,7 +858,7 @@ namespace Helios
 
                             // The next slot window starts 20 ms before the first device's next
                             // expected update.
-                            syncRangeMin = newActive.First().UpdateTime.AddMilliseconds(newActive.First().TimeBetweenUpdates - 20);
+                            syncRangeMin = newActive.First().UpdateTime.AddMilliseconds(newActive.First().TimeBetweenUpdates - Constants.TimeBetweenTwoDevices);
                             lastRangeMax = newActive.First().UpdateTime;
 
                             syncRangeMax = newActive.Last().UpdateTime.AddMilliseconds(newActive.Last().TimeBetweenUpdates);
@@ -882,7 +882,7 @@ namespace Helios
                                     {
                                         // The sync packet is sent only within 20 ms of the
                                         // device's slot, so a missed slot is not sent late.
-                                        if (DateTime.Now < ds.SyncTime.AddMilliseconds(20))
+                                        if (DateTime.Now < ds.SyncTime.AddMilliseconds(Constants.TimeBetweenTwoDevices))
                                             SendPackage(ds.BuildConfiguration(true));
                                     }
                                 }
@@ -982,10 +982,10 @@ namespace Helios
                                     
                                     Thread.Sleep(20);
                                     
-                                    if (viewer.Points.Count >= 68)
+                                    if (viewer.Points.Count >= Constants.PointsPerFrame)
                                     {
                                         SendPackage(viewer.CurvePack(ds));
-                                        pointSentToViewer += 68;
+                                        pointSentToViewer += Constants.PointsPerFrame;
                                     }
                                 }
                             }
@@ -1035,11 +1035,11 @@ namespace Helios
                                 plottedPoints++;
                             }
 
-                            int nPackages = (ds.Points.Count / 68) + 1;
+                            int nPackages = (ds.Points.Count / Constants.PointsPerFrame) + 1;
                             // Sleep shortens as the queue grows: integer division gives 544 / (n ×
                             // 68) × 2 ms minus 0.5 ms, e.g. 8 full packages give 1.5 ms, one gives
                             // 15.5 ms; nine or more give a negative span.
-                            TimeSpan timeForPackage = new TimeSpan((544 / (nPackages * 68)) * 2 * TimeSpan.TicksPerMillisecond - (TimeSpan.TicksPerMillisecond / 2));
+                            TimeSpan timeForPackage = new TimeSpan((Constants.CompleteAcquisitionTime / (nPackages * Constants.PointsPerFrame)) * 2 * TimeSpan.TicksPerMillisecond - (TimeSpan.TicksPerMillisecond / 2));
                             Thread.Sleep(timeForPackage);
                         }
                         else

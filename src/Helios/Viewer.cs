@@ -26,12 +26,12 @@ namespace Helios
         /// The queue is only a starting capacity; it grows as needed. Each curve packet takes 68
         /// points.
         /// </summary>
-        private Queue<byte> points = new Queue<byte>(17 * 20);
+        private Queue<byte> points = new Queue<byte>(Constants.PointsQueueCapacity);
         /// <summary>
         /// Holds the last 68 curve points sent, so they can be resent while the curve screen is not
         /// active.
         /// </summary>
-        private byte[] bkpPoints = new byte[17 * 4];
+        private byte[] bkpPoints = new byte[Constants.PointsPerFrame];
         private DateTime updateTime = DateTime.MinValue;
 
         #region Header do pacote para o Viewer
@@ -757,7 +757,7 @@ namespace Helios
 
             analysisPack[17] = FrameCodes.SinglePatientNumber;
 
-            for (int i = 0; i < 68; i++)
+            for (int i = 0; i < Constants.PointsPerFrame; i++)
             {
                 if (this.screen.Equals(ScreenCodes.Room))
                 {

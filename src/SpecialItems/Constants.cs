@@ -31,7 +31,7 @@ namespace SpecialItems
         public const int PointsPerFrame = 68;
 
         /// <summary>
-        /// Nombre de points envoyés chaque seconde
+        /// Durée (en ms) d'acquisition d'un point
         /// </summary>
         public const int PointAcquisitionTime = 8;
 
@@ -41,12 +41,9 @@ namespace SpecialItems
         public const int PointsQueueCapacity = 340;
 
         /// <summary>
-        /// Evaluates to 68 * 8 = 544. The literal 8 is not tied to PointAcquisitionTime, even
-        /// though that constant also holds 8, so changing PointAcquisitionTime leaves this value at
-        /// 544. Both are const, so they are compiled into every assembly that uses them, and those
-        /// assemblies must be rebuilt after any change.
+        /// Durée (en ms) d'acquisition d'une trame complète
         /// </summary>
-        public const int CompleteAcquisitionTime = PointsPerFrame * 8;
+        public const int CompleteAcquisitionTime = PointsPerFrame * PointAcquisitionTime;
 
         public const int TimeToTurnOff = 1000;
         #endregion
