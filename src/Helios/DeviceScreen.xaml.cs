@@ -60,7 +60,7 @@ namespace Helios
                 this.configsChanged = true;
                 // The DII timer runs only while a curve other than DII is selected and ECG is
                 // monitored. After one minute, ReturnToDII sets the curve back to DII.
-                if (!value.Equals(CurveCode.DII) && Convert.ToBoolean(monitoring & 0x1)) dIITimer.Start();
+                if (!value.Equals(CurveCode.DII) && Convert.ToBoolean(monitoring & MonitoringFlags.ECG)) dIITimer.Start();
                 else dIITimer.Stop();
             }
         }
@@ -145,11 +145,11 @@ namespace Helios
                 {
                     this.monitoring = value;
 
-                    bool bbMonitorECG = Convert.ToBoolean(monitoring & 0x1);
-                    bool bbMonitorSPO2 = Convert.ToBoolean(monitoring & 0x2);
-                    bool bbMonitorBPM = Convert.ToBoolean(monitoring & 0x4);
-                    bool bbMonitorST = Convert.ToBoolean(monitoring & 0x8);
-                    bool bbMonitorSpo2Oximetry = Convert.ToBoolean(monitoring & 0x10);
+                    bool bbMonitorECG = Convert.ToBoolean(monitoring & MonitoringFlags.ECG);
+                    bool bbMonitorSPO2 = Convert.ToBoolean(monitoring & MonitoringFlags.OXI);
+                    bool bbMonitorBPM = Convert.ToBoolean(monitoring & MonitoringFlags.BPM);
+                    bool bbMonitorST = Convert.ToBoolean(monitoring & MonitoringFlags.ST);
+                    bool bbMonitorSpo2Oximetry = Convert.ToBoolean(monitoring & MonitoringFlags.SPO2);
 
                     if (bbMonitorECG)
                     {
@@ -437,9 +437,9 @@ namespace Helios
             // Byte 24 carries ST in tenths without a sign. The sign comes from bit 0x40 of the
             // first alarm byte, as applied below.
             this.st = data[24] / 10f;
-            if (Convert.ToBoolean(monitoring & 0x1)) this.alarmTypeA = data[26];
+            if (Convert.ToBoolean(monitoring & MonitoringFlags.ECG)) this.alarmTypeA = data[26];
             else this.alarmTypeA = (byte)(data[26] & 0x78);
-            if (Convert.ToBoolean(monitoring & 0x2)) this.alarmTypeB = data[27];
+            if (Convert.ToBoolean(monitoring & MonitoringFlags.OXI)) this.alarmTypeB = data[27];
             else this.alarmTypeB = 0x00;
             // A cleared bit 0x40 means ST is negative. For example, a byte of 25 with the bit
             // clear gives -2.5. This must run after alarmTypeA has been assigned above.
@@ -450,12 +450,12 @@ namespace Helios
             // the synchronized flag, bit 0x40 a request to turn off, and bit 0x10 confirms that
             // the configurations arrived.
             if (this.curve != (byte)(data[28] & 0x0F)) this.configsChanged = true;
-            this.synchronized = Convert.ToBoolean(data[28] & 0x20);
+            this.synchronized = Convert.ToBoolean(data[28] & DeviceCommands.Sync);
             if (!this.synchronized) this.configsChanged = true;
-            this.askedToTurnOff = Convert.ToBoolean(data[28] & 0x40);
+            this.askedToTurnOff = Convert.ToBoolean(data[28] & DeviceCommands.TurnOff);
             // While the device has not confirmed and a change is pending, configsChanged is raised
             // on every packet, so the frame keeps being resent until bit 0x10 comes back.
-            if (!Convert.ToBoolean(data[28] & 0x10))
+            if (!Convert.ToBoolean(data[28] & DeviceCommands.Ack))
             {
                 if (this.haveToSendConfigs) this.configsChanged = true;
             }
@@ -476,9 +476,9 @@ namespace Helios
             // The heart rate is shown when BPM is monitored and at least one source is valid: ECG
             // with leads on, or SPO2 without a sensor technical alarm. Otherwise the stored value
             // is zeroed as well, so BPM reads 0 and not a stale number.
-            if (Convert.ToBoolean(this.monitoring & 0x04) && 
-                ((!this.leadsOff && Convert.ToBoolean(this.monitoring & 0x01)) || 
-                ((!this.typeBTechAlarm && Convert.ToBoolean(this.monitoring & 0x02))))) 
+            if (Convert.ToBoolean(this.monitoring & MonitoringFlags.BPM) && 
+                ((!this.leadsOff && Convert.ToBoolean(this.monitoring & MonitoringFlags.ECG)) || 
+                ((!this.typeBTechAlarm && Convert.ToBoolean(this.monitoring & MonitoringFlags.OXI))))) 
                 this.tbBpm.Text = this.bpm.ToString();
             else
             {
@@ -487,7 +487,7 @@ namespace Helios
             }
             // ST needs ECG, leads on and the ST bit. Otherwise it is zeroed along with the
             // display.
-            if (!this.leadsOff && Convert.ToBoolean(this.monitoring & 0x01) && Convert.ToBoolean(this.monitoring & 0x08)) this.tbSt.Text = this.st.ToString("F1");
+            if (!this.leadsOff && Convert.ToBoolean(this.monitoring & MonitoringFlags.ECG) && Convert.ToBoolean(this.monitoring & MonitoringFlags.ST)) this.tbSt.Text = this.st.ToString("F1");
             else
             {
                 this.st = 0;
@@ -496,7 +496,7 @@ namespace Helios
             // SPO2 needs the SPO2 channel, the oximetry bit and no sensor technical alarm.
             // leadsOff and typeBTechAlarm here are the values from the last CheckAlarms tick, not
             // from this packet.
-            if (!this.typeBTechAlarm && Convert.ToBoolean(this.monitoring & 0x02) && Convert.ToBoolean(this.monitoring & 0x10)) this.tbSpo2.Text = string.Format("{0}%", this.spo2);
+            if (!this.typeBTechAlarm && Convert.ToBoolean(this.monitoring & MonitoringFlags.OXI) && Convert.ToBoolean(this.monitoring & MonitoringFlags.SPO2)) this.tbSpo2.Text = string.Format("{0}%", this.spo2);
             else
             {
                 this.spo2 = 0;
@@ -548,31 +548,31 @@ namespace Helios
             // Sending with sync marks the device as synchronizing until SyncTime is assigned.
             if (sync)
             {
-                dataFrame[22] |= 0x20;
+                dataFrame[22] |= DeviceCommands.Sync;
                 this.synchronizing = true;
             }
             // A turn-off request is answered once. The flag is cleared here and isTurningOff stays
             // set from then on.
             if (this.askedToTurnOff)
             {
-                dataFrame[22] |= 0x40;
+                dataFrame[22] |= DeviceCommands.TurnOff;
                 this.isTurningOff = true;
                 this.askedToTurnOff = false;
             }
 
-            bool bbMonitorECG = Convert.ToBoolean(this.monitoring & 0x01);
-            bool bbMonitorSPO2 = Convert.ToBoolean(this.monitoring & 0x02);
-            bool bbMonitorBPM = Convert.ToBoolean(this.monitoring & 0x04);
-            bool bbMonitorST = Convert.ToBoolean(this.monitoring & 0x08);
-            bool bbMonitorSpo2Oximetry = Convert.ToBoolean(this.monitoring & 0x10);
+            bool bbMonitorECG = Convert.ToBoolean(this.monitoring & MonitoringFlags.ECG);
+            bool bbMonitorSPO2 = Convert.ToBoolean(this.monitoring & MonitoringFlags.OXI);
+            bool bbMonitorBPM = Convert.ToBoolean(this.monitoring & MonitoringFlags.BPM);
+            bool bbMonitorST = Convert.ToBoolean(this.monitoring & MonitoringFlags.ST);
+            bool bbMonitorSpo2Oximetry = Convert.ToBoolean(this.monitoring & MonitoringFlags.SPO2);
             //last remaining bit: PMS (pulse modulation sound)
-            if (bbMonitorECG) dataFrame[23] |= 0x04;
-            else dataFrame[23] &= 0xFB;
-            if (bbMonitorSPO2) dataFrame[23] |= 0x08;
-            else dataFrame[23] &= 0xF7;
-            if (this.hasLostPackage) dataFrame[23] |= 0x01;
-            if (this.pmsMonitoringEnabled) dataFrame[23] |= 0x02;
-            else dataFrame[23] &= 0xFD;
+            if (bbMonitorECG) dataFrame[23] |= DeviceCommands.EnableEcgMonitoring;
+            else dataFrame[23] &= DeviceCommands.DisableEcgMonitoring;
+            if (bbMonitorSPO2) dataFrame[23] |= DeviceCommands.EnableOxiMonitoring;
+            else dataFrame[23] &= DeviceCommands.DisableOxiMonitoring;
+            if (this.hasLostPackage) dataFrame[23] |= DeviceCommands.AskForLostPackage;
+            if (this.pmsMonitoringEnabled) dataFrame[23] |= DeviceCommands.EnablePmsMonitoring;
+            else dataFrame[23] &= DeviceCommands.DisablePmsMonitoring;
 
             // ST limits go out in tenths. The low limit lies between -20 and -0.1, so it is
             // negated before the cast. For example, -2.5 becomes 25 and 2.5 becomes 25. The value
@@ -1623,18 +1623,18 @@ namespace Helios
         {
             if (sender.Equals(this.tbBpm))
             {
-                if (Convert.ToBoolean(this.monitoring & 0x04))
+                if (Convert.ToBoolean(this.monitoring & MonitoringFlags.BPM))
                 {
                     this.alarmNoBpm.Visibility = Visibility.Visible;
                     this.alarmNoBpm.IsEnabled = true;
-                    this.monitoring &= 0xFB;
+                    this.monitoring &= MonitoringFlags.BPMMask;
                     this.tbBpm.Opacity = 0.5;
                 }
                 else
                 {
                     this.alarmNoBpm.Visibility = Visibility.Hidden;
                     this.alarmNoBpm.IsEnabled = false;
-                    this.monitoring |= 0x04;
+                    this.monitoring |= MonitoringFlags.BPM;
                     this.tbBpm.Opacity = 1;
                 }
             }
@@ -1642,40 +1642,40 @@ namespace Helios
             {
                 // SPO2 and ST can be toggled only while their parent channel (SPO2 or ECG) is on.
                 // configsChanged is raised even when nothing toggled.
-                if (Convert.ToBoolean(this.monitoring & 0x02))
+                if (Convert.ToBoolean(this.monitoring & MonitoringFlags.OXI))
                 {
-                    if (Convert.ToBoolean(this.monitoring & 0x10))
+                    if (Convert.ToBoolean(this.monitoring & MonitoringFlags.SPO2))
                     {
                         this.alarmNoSpo2.Visibility = Visibility.Visible;
                         this.alarmNoSpo2.IsEnabled = true;
-                        this.monitoring &= 0xEF;
+                        this.monitoring &= MonitoringFlags.SPO2Mask;
                         this.tbSpo2.Opacity = 0.5;
                     }
                     else
                     {
                         this.alarmNoSpo2.Visibility = Visibility.Hidden;
                         this.alarmNoSpo2.IsEnabled = false;
-                        this.monitoring |= 0x10;
+                        this.monitoring |= MonitoringFlags.SPO2;
                         this.tbSpo2.Opacity = 1;
                     }
                 }
             }
             else if (sender.Equals(this.tbSt))
             {
-                if (Convert.ToBoolean(this.monitoring & 0x01))
+                if (Convert.ToBoolean(this.monitoring & MonitoringFlags.ECG))
                 {
-                    if (Convert.ToBoolean(this.monitoring & 0x08))
+                    if (Convert.ToBoolean(this.monitoring & MonitoringFlags.ST))
                     {
                         this.alarmNoSt.Visibility = Visibility.Visible;
                         this.alarmNoSt.IsEnabled = true;
-                        this.monitoring &= 0xF7;
+                        this.monitoring &= MonitoringFlags.STMask;
                         this.tbSt.Opacity = 0.5;
                     }
                     else
                     {
                         this.alarmNoSt.Visibility = Visibility.Hidden;
                         this.alarmNoSt.IsEnabled = false;
-                        this.monitoring |= 0x08;
+                        this.monitoring |= MonitoringFlags.ST;
                         this.tbSt.Opacity = 1;
                     }
                 }
@@ -1878,11 +1878,11 @@ namespace Helios
         /// <param name="e"></param>
         public void CheckAlarms(object sender, EventArgs e)
         {
-            bool bbMonitorECG = Convert.ToBoolean(this.monitoring & 0x01);
-            bool bbMonitorSpo2 = Convert.ToBoolean(this.monitoring & 0x02);
-            bool bbMonitorBPM = Convert.ToBoolean(this.monitoring & 0x04);
-            bool bbMonitorST = Convert.ToBoolean(this.monitoring & 0x08);
-            bool bbMonitorSPO2Oximetry = Convert.ToBoolean(this.monitoring & 0x10);
+            bool bbMonitorECG = Convert.ToBoolean(this.monitoring & MonitoringFlags.ECG);
+            bool bbMonitorSpo2 = Convert.ToBoolean(this.monitoring & MonitoringFlags.OXI);
+            bool bbMonitorBPM = Convert.ToBoolean(this.monitoring & MonitoringFlags.BPM);
+            bool bbMonitorST = Convert.ToBoolean(this.monitoring & MonitoringFlags.ST);
+            bool bbMonitorSPO2Oximetry = Convert.ToBoolean(this.monitoring & MonitoringFlags.SPO2);
 
             // The order matters. Lead-off suppresses shock and asystole, shock suppresses
             // asystole, and both suppress the BPM and ST range alarms. Reordering these lines

@@ -207,7 +207,7 @@ namespace Helios
 		private void UpdateMonitoring()
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Monitoring"));
-			if (!Convert.ToBoolean(monitoring & 1))
+			if (!Convert.ToBoolean(monitoring & MonitoringFlags.ECG))
 			{
 				btnDI.IsEnabled = false;
 				btnDI.Opacity = 0.5;
@@ -231,7 +231,7 @@ namespace Helios
 				btnDIII.Opacity = 1;
 			}
 
-			if (!Convert.ToBoolean(monitoring & 2))
+			if (!Convert.ToBoolean(monitoring & MonitoringFlags.OXI))
 			{
 				btnSPO2.IsEnabled = false;
 				btnSPO2.Opacity = 0.5;
@@ -303,7 +303,7 @@ namespace Helios
 			{
 				if (cbSPO2.IsChecked.Value)
 				{
-					monitoring = (byte)(monitoring | 2);
+					monitoring = (byte)(monitoring | MonitoringFlags.OXI);
 				}
 				else
 				{
@@ -314,7 +314,7 @@ namespace Helios
 					}
 					else
 					{
-						monitoring = (byte) (monitoring & 0b11111101);
+						monitoring = (byte) (monitoring & MonitoringFlags.OXIMask);
 					}
 				}
 			}
@@ -335,7 +335,7 @@ namespace Helios
 			// checkboxes are rebuilt from the bits.
 			if (this.Visibility.Equals(Visibility.Visible))
 			{
-				if (Convert.ToBoolean(monitoring & 1))
+				if (Convert.ToBoolean(monitoring & MonitoringFlags.ECG))
 				{
 					cbEcg.IsChecked = true;
 				}
@@ -344,7 +344,7 @@ namespace Helios
 					cbEcg.IsChecked = false;
 				}
 
-				if (Convert.ToBoolean(monitoring & 2))
+				if (Convert.ToBoolean(monitoring & MonitoringFlags.OXI))
 				{
 					cbSPO2.IsChecked = true;
 				}

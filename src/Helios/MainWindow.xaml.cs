@@ -401,7 +401,7 @@ namespace Helios
                                                 // Leaving the room page resets the previously viewed
                                                 // bed to DII when bit 0 of its monitoring flags
                                                 // is set and the graph is not showing that bed.
-                                                if ((ds != null) && Convert.ToBoolean(ds.Monitoring & 0x01))
+                                                if ((ds != null) && Convert.ToBoolean(ds.Monitoring & MonitoringFlags.ECG))
                                                     ds.Curve = CurveCode.DII;
                                             }
                                         }
@@ -615,7 +615,7 @@ namespace Helios
                                 if (ds.Points.Count > 0)
                                     ds.Points.Clear();
 
-                                if (!(graphGrid.Monitoring & 0x01).Equals(0) && !ds.Curve.Equals(CurveCode.DII))
+                                if (!(graphGrid.Monitoring & MonitoringFlags.ECG).Equals(0) && !ds.Curve.Equals(CurveCode.DII))
                                     graphGrid.Curve = CurveCode.DII;
                             }
                         }
@@ -630,15 +630,15 @@ namespace Helios
                     {
                         // Copies bits 0 and 1 of the graph's monitoring flags into the device and
                         // leaves the other bits as they were.
-                        if (Convert.ToBoolean(graphGrid.Monitoring & 0x01))
-                            ds.Monitoring |= (byte)0x01;
+                        if (Convert.ToBoolean(graphGrid.Monitoring & MonitoringFlags.ECG))
+                            ds.Monitoring |= MonitoringFlags.ECG;
                         else
-                            ds.Monitoring &= (byte)0xFE;
+                            ds.Monitoring &= MonitoringFlags.ECGMask;
 
-                        if (Convert.ToBoolean(graphGrid.Monitoring & 0x02))
-                            ds.Monitoring |= (byte)0x02;
+                        if (Convert.ToBoolean(graphGrid.Monitoring & MonitoringFlags.OXI))
+                            ds.Monitoring |= MonitoringFlags.OXI;
                         else
-                            ds.Monitoring &= (byte)0xFD;
+                            ds.Monitoring &= MonitoringFlags.OXIMask;
                     }
                     break;
                 }
