@@ -776,7 +776,7 @@ namespace Helios
                             MessageBox.Show(Strings.SuccessfullySavedData, string.Empty, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
                             if (this.PropertyChanged != null)
-                                this.PropertyChanged(this, new PropertyChangedEventArgs("Location"));
+                                this.PropertyChanged(this, new PropertyChangedEventArgs(PropertiesNames.Location));
                         }
                     }
                     // else 
@@ -826,9 +826,9 @@ namespace Helios
             this.stMinEntry.Foreground = new SolidColorBrush(Colors.White);
             this.borderSTMin.BorderBrush = new SolidColorBrush(Colors.White);
             this.soundTechBorder.BorderBrush = new SolidColorBrush(Colors.White);
-            this.soundTech.Template = (ControlTemplate)App.Current.MainWindow.Resources["templateBellWhite"];
+            this.soundTech.Template = (ControlTemplate)App.Current.MainWindow.Resources[TemplatesNames.BellWhite];
             this.soundPhysBorder.BorderBrush = new SolidColorBrush(Colors.White);
-            this.soundPhys.Template = (ControlTemplate)App.Current.MainWindow.Resources["templateBellWhite"];
+            this.soundPhys.Template = (ControlTemplate)App.Current.MainWindow.Resources[TemplatesNames.BellWhite];
             tbBattery.Foreground = new SolidColorBrush(Colors.White);
             tbAlarmMessage.Foreground = new SolidColorBrush(Colors.White);
         }
@@ -859,9 +859,9 @@ namespace Helios
             this.stMinEntry.Foreground = new SolidColorBrush(Colors.Black);
             this.borderSTMin.BorderBrush = new SolidColorBrush(Colors.Black);
             this.soundTechBorder.BorderBrush = new SolidColorBrush(Colors.Black);
-            this.soundTech.Template = (ControlTemplate)App.Current.MainWindow.Resources["templateBellBlack"];
+            this.soundTech.Template = (ControlTemplate)App.Current.MainWindow.Resources[TemplatesNames.BellBlack];
             this.soundPhysBorder.BorderBrush = new SolidColorBrush(Colors.Black);
-            this.soundPhys.Template = (ControlTemplate)App.Current.MainWindow.Resources["templateBellBlack"];
+            this.soundPhys.Template = (ControlTemplate)App.Current.MainWindow.Resources[TemplatesNames.BellBlack];
             tbBattery.Foreground = new SolidColorBrush(Colors.Black);
             tbAlarmMessage.Foreground = new SolidColorBrush(Colors.Black);
         }
@@ -1691,7 +1691,7 @@ namespace Helios
                 this.RestoreDefaultValues();
 
                 if (this.PropertyChanged != null)
-                    this.PropertyChanged(this, new PropertyChangedEventArgs("Location"));
+                    this.PropertyChanged(this, new PropertyChangedEventArgs(PropertiesNames.Location));
 
                 MessageBox.Show(Strings.SuccessfullyOperation, string.Empty, MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
@@ -1705,14 +1705,14 @@ namespace Helios
                 this.alarmNoPms.Visibility = Visibility.Visible;
                 this.pmsMonitoringEnabled = false;
                 this.pmsMonitoringBtn.Opacity = 0.5;
-                this.pmsMonitoringBtn.Template = (ControlTemplate)App.Current.MainWindow.Resources["templatePmsGray"];
+                this.pmsMonitoringBtn.Template = (ControlTemplate)App.Current.MainWindow.Resources[TemplatesNames.PmsButtonGray];
             }
             else
             {
                 this.alarmNoPms.Visibility = Visibility.Hidden;
                 this.pmsMonitoringEnabled = true;
                 this.pmsMonitoringBtn.Opacity = 1;
-                this.pmsMonitoringBtn.Template = (ControlTemplate)App.Current.MainWindow.Resources["templatePmsRed"];
+                this.pmsMonitoringBtn.Template = (ControlTemplate)App.Current.MainWindow.Resources[TemplatesNames.PmsButtonRed];
             }
 
             this.configsChanged = true;
@@ -1823,7 +1823,7 @@ namespace Helios
                                     this.bed = this.tbBed.Text;
 
                                     if (this.PropertyChanged != null)
-                                        this.PropertyChanged(this, new PropertyChangedEventArgs("Location"));
+                                        this.PropertyChanged(this, new PropertyChangedEventArgs(PropertiesNames.Location));
                                 }
                                 else
                                 {
@@ -1869,7 +1869,7 @@ namespace Helios
             this.Curve = CurveCode.DII;
 
             if (this.PropertyChanged != null) 
-                this.PropertyChanged(this, new PropertyChangedEventArgs("Curve"));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(PropertiesNames.Curve));
         }
         /// <summary>
         /// Checks the alarms and updates the screen's coulours

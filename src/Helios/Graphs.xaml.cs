@@ -43,7 +43,7 @@ namespace Helios
 				if (!value.Equals(curve))
 				{
 					curve = value;
-					PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Curve"));
+					PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(PropertiesNames.Curve));
 				}
 			}
 		}
@@ -206,7 +206,7 @@ namespace Helios
 		/// </summary>
 		private void UpdateMonitoring()
 		{
-			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Monitoring"));
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(PropertiesNames.Monitoring));
 			if (!Convert.ToBoolean(monitoring & MonitoringFlags.ECG))
 			{
 				btnDI.IsEnabled = false;
@@ -355,7 +355,7 @@ namespace Helios
 
 				UpdateMonitoring();
 			}
-			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Visibility"));
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(PropertiesNames.Visibility));
 		}
 		#endregion
 	}

@@ -537,7 +537,7 @@ namespace Helios
         {
             switch (e.PropertyName)
             {
-                case "Location":
+                case PropertiesNames.Location:
                 {
                     DeviceScreen ds1 = (DeviceScreen)sender;
 
@@ -555,7 +555,7 @@ namespace Helios
                     }
                     break;
                 }
-                case "Curve":
+                case PropertiesNames.Curve:
                 {
                     if (graphGrid.ShowingID.Equals(((DeviceScreen)sender).ID) && graphGrid.Visibility.Equals(Visibility.Visible))
                     {
@@ -588,7 +588,7 @@ namespace Helios
             DeviceScreen ds = FindDeviceById(graphGrid.ShowingID);
             switch (e.PropertyName)
             {
-                case "Visibility":
+                case PropertiesNames.Visibility:
                 {
                     if (graphGrid.Visibility.Equals(Visibility.Visible))
                     {
@@ -624,7 +624,7 @@ namespace Helios
 
                     break;
                 }
-                case "Monitoring":
+                case PropertiesNames.Monitoring:
                 {
                     if (ds != null)
                     {
@@ -642,7 +642,7 @@ namespace Helios
                     }
                     break;
                 }
-                case "Curve":
+                case PropertiesNames.Curve:
                 {
                     // A curve change coming from the device is not written back to it; the flag is
                     // cleared only once no viewer is active.
@@ -721,19 +721,19 @@ namespace Helios
         private void button_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (sender.Equals(buttonExit))
-                buttonExit.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateExitDarkRed"];
+                buttonExit.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.ExitDarkRedButton];
             else if (sender.Equals(buttonLanguage))
-                buttonLanguage.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLanguageDarkGray"];
+                buttonLanguage.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LanguageDarkGrayButton];
             else if (sender.Equals(buttonMinimize))
-                buttonMinimize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateMinimizeDarkGray"];
+                buttonMinimize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.MinimizeDarkGrayButton];
             else if (sender.Equals(buttonLocalize))
             {
                 if (!viewer.IsInactive())
                 {
                     if (viewer.IsCalling())
-                        buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeDarkRed"];
+                        buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeDarkRedButton];
                     else
-                        buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeDarkGray"];
+                        buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeDarkGrayButton];
 
                     // Toggles the viewer's calling state; SoundAlarm animates this button while
                     // calling.
@@ -750,13 +750,13 @@ namespace Helios
         {
             if (sender.Equals(buttonExit))
             {
-                buttonExit.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateExitRed"];
+                buttonExit.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.ExitRedButton];
                 serialCommPort.Close();
                 Application.Current.Shutdown();
             }
             else if (sender.Equals(buttonLanguage))
             {
-                buttonLanguage.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLanguageGray"];
+                buttonLanguage.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LanguageGrayButton];
 
                 if (langMenu.Visibility.Equals(Visibility.Hidden))
                     langMenu.Visibility = Visibility.Visible;
@@ -765,15 +765,15 @@ namespace Helios
             }
             else if (sender.Equals(buttonMinimize))
             {
-                buttonMinimize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateMinimizeGray"];
+                buttonMinimize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.MinimizeGrayButton];
                 WindowState = WindowState.Minimized;
             }
             else if (sender.Equals(buttonLocalize))
             {
                 if (viewer.IsCalling())
-                    buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeRedTarget3"];
+                    buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeOrangeButtonRedTarget3];
                 else
-                    buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeGray"];
+                    buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeGrayButton];
             }
         }
 
@@ -1145,19 +1145,19 @@ namespace Helios
                                     case 1:
                                         {
                                             targetState = 2;
-                                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeRedTarget1"];
+                                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeOrangeButtonRedTarget1];
                                             break;
                                         }
                                     case 2:
                                         {
                                             targetState = 3;
-                                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeRedTarget2"];
+                                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeOrangeButtonRedTarget2];
                                             break;
                                         }
                                     default:
                                         {
                                             targetState = 1;
-                                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeRedTarget3"];
+                                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeOrangeButtonRedTarget3];
                                             break;
                                         }
                                 }
@@ -1169,7 +1169,7 @@ namespace Helios
                             // Value 0 falls into the default branch, so the next animation starts
                             // at image 3.
                             targetState = 0;
-                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources["templateLocalizeGray"];
+                            buttonLocalize.Template = (ControlTemplate)Application.Current.MainWindow.Resources[TemplatesNames.LocalizeGrayButton];
                             viewer.Localize(false);
                         }
                     }));
