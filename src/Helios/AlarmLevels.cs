@@ -83,15 +83,11 @@ namespace Helios
             this.highSt = AlarmLevels.DefaultHighLevelST;
         }
 
-        /// <summary>
-        /// These literals repeat the Default constants; a change to one must be mirrored in the
-        /// other.
-        /// </summary>
-        private int lowBpm = 40;
-        private int highBpm = 160;
-        private byte lowSpo2 = 85;
-        private byte highSpo2 = 100;
-        private double lowSt = -20f;
-        private double highSt = 20f;
+        private int lowBpm = AlarmLevels.DefaultLowLevelBpm;
+        private int highBpm = AlarmLevels.DefaultHighLevelBpm;
+        private byte lowSpo2 = AlarmLevels.DefaultLowLevelSPO2;
+        private byte highSpo2 = AlarmLevels.DefaultHighLevelSPO2;
+        private double lowSt = AlarmLevels.DefaultLowLevelST;
+        private double highSt = AlarmLevels.DefaultHighLevelST;
     }
 }

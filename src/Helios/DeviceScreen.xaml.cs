@@ -587,8 +587,8 @@ namespace Helios
             dataFrame[28] = bbMonitorBPM ? (byte)(this.alarmLevels.LowBPM & 0xFF) : (byte)0;
             dataFrame[29] = bbMonitorBPM ? (byte)((this.alarmLevels.LowBPM >> 8) & 0xFF) : (byte)0;
             // SPO2 limits are sent as they are, with 0 to 100 used when oximetry is off.
-            dataFrame[30] = bbMonitorSPO2 && bbMonitorSpo2Oximetry != false ? Convert.ToByte(this.alarmLevels.LowSPO2) : (byte)0;
-            dataFrame[31] = bbMonitorSPO2 && bbMonitorSpo2Oximetry != false ? Convert.ToByte(this.alarmLevels.HighSPO2) : (byte)100;
+            dataFrame[30] = bbMonitorSPO2 && bbMonitorSpo2Oximetry != false ? Convert.ToByte(this.alarmLevels.LowSPO2) : AlarmLevels.MinimumSPO2;
+            dataFrame[31] = bbMonitorSPO2 && bbMonitorSpo2Oximetry != false ? Convert.ToByte(this.alarmLevels.HighSPO2) : AlarmLevels.MaximumSPO2;
 
             // Any byte from index 18 on that equals the value used at index 0 is raised by one, so
             // that value never shows up again inside this range. The device then gets a value one
@@ -936,7 +936,7 @@ namespace Helios
             {
                 if (int.TryParse(this.bpmMinEntry.Text, out iLowBpm))
                 {
-                    if (iLowBpm >= 0)
+                    if (iLowBpm >= AlarmLevels.MinimumBPM)
                     {
                         // The low limit must stay strictly below the high limit. It is corrected
                         // to the high limit minus one, for example 100 when the maximum is 101.
@@ -952,8 +952,8 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.BPM, 0, 300), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
-                        this.bpmMinEntry.Text = 0.ToString("D1");
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.BPM, AlarmLevels.MinimumBPM, AlarmLevels.MaximumBPM), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        this.bpmMinEntry.Text = AlarmLevels.MinimumBPM.ToString("D1");
 
                         return false;
                     }
@@ -961,14 +961,14 @@ namespace Helios
                 else
                 {
                     bbError = true;
-                    this.bpmMinEntry.Text = 40.ToString("D1");
+                    this.bpmMinEntry.Text = AlarmLevels.DefaultLowLevelBpm.ToString("D1");
                 }
             }
             else if (sender.Equals(this.bpmMaxEntry))
             {
                 if (int.TryParse(this.bpmMaxEntry.Text, out iHighBpm))
                 {
-                    if (iHighBpm <= 300)
+                    if (iHighBpm <= AlarmLevels.MaximumBPM)
                     {
                         // The high limit must stay strictly above the low limit, and is corrected
                         // to the low limit plus one.
@@ -984,22 +984,22 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.BPM, 0, 300), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
-                        this.bpmMaxEntry.Text = 300.ToString("D1");
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.BPM, AlarmLevels.MinimumBPM, AlarmLevels.MaximumBPM), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        this.bpmMaxEntry.Text = AlarmLevels.MaximumBPM.ToString("D1");
                         return false;
                     }
                 }
                 else
                 {
                     bbError = true;
-                    this.bpmMaxEntry.Text = 160.ToString("D1");
+                    this.bpmMaxEntry.Text = AlarmLevels.DefaultHighLevelBpm.ToString("D1");
                 }
             }
             else if (sender.Equals(this.spo2MinEntry))
             {
                 if (int.TryParse(this.spo2MinEntry.Text, out iLowBpm))
                 {
-                    if (iLowBpm >= 0)
+                    if (iLowBpm >= AlarmLevels.MinimumSPO2)
                     {
                         if (iLowBpm >= Convert.ToInt32(this.spo2MaxEntry.Text))
                         {
@@ -1012,8 +1012,8 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.SPO2, Convert.ToByte(0), Convert.ToByte(100)), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
-                        this.spo2MinEntry.Text = 0.ToString("D1");
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.SPO2, AlarmLevels.MinimumSPO2, AlarmLevels.MaximumSPO2), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        this.spo2MinEntry.Text = AlarmLevels.MinimumSPO2.ToString("D1");
 
                         return false;
                     }
@@ -1021,14 +1021,14 @@ namespace Helios
                 else
                 {
                     bbError = true;
-                    this.spo2MinEntry.Text = 85.ToString("D1");
+                    this.spo2MinEntry.Text = AlarmLevels.DefaultLowLevelSPO2.ToString("D1");
                 }
             }
             else if (sender.Equals(this.spo2MaxEntry))
             {
                 if (int.TryParse(this.spo2MaxEntry.Text, out iHighBpm))
                 {
-                    if (iHighBpm <= 100)
+                    if (iHighBpm <= AlarmLevels.MaximumSPO2)
                     {
                         if (iHighBpm <= Convert.ToInt32(this.spo2MinEntry.Text))
                         {
@@ -1041,15 +1041,15 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.SPO2, Convert.ToByte(0), Convert.ToByte(100)), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
-                        this.spo2MaxEntry.Text = 100.ToString("D1");
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsOutOfRange, Strings.SPO2, AlarmLevels.MinimumSPO2, AlarmLevels.MaximumSPO2), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        this.spo2MaxEntry.Text = AlarmLevels.MaximumSPO2.ToString("D1");
                         return false;
                     }
                 }
                 else
                 {
                     bbError = true;
-                    this.spo2MaxEntry.Text = 100.ToString("D1");
+                    this.spo2MaxEntry.Text = AlarmLevels.DefaultHighLevelSPO2.ToString("D1");
                 }
             }
             else if (sender.Equals(this.stMinEntry))
@@ -1059,7 +1059,7 @@ namespace Helios
                     // A low ST limit must lie between -20 and -0.1, and a high one between 0.1 and
                     // 20. This keeps both within what the single-byte encoding in
                     // BuildConfiguration can carry.
-                    if (dLowST >= -20 && dLowST <= -0.1)
+                    if (dLowST >= AlarmLevels.MinimumLowST && dLowST <= AlarmLevels.MaximumLowST)
                     {
                         if (dLowST >= Convert.ToDouble(this.stMaxEntry.Text))
                         {
@@ -1076,8 +1076,8 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsNegativeStOutOfRange, -20, -0.1), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
-                        this.stMinEntry.Text = (-20).ToString("F1");
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsNegativeStOutOfRange, AlarmLevels.MinimumLowST, AlarmLevels.MaximumLowST), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        this.stMinEntry.Text = AlarmLevels.MinimumLowST.ToString("F1");
 
                         return false;
                     }
@@ -1085,14 +1085,14 @@ namespace Helios
                 else
                 {
                     bbError = true;
-                    this.stMinEntry.Text = (-20).ToString("F1");
+                    this.stMinEntry.Text = AlarmLevels.DefaultLowLevelST.ToString("F1");
                 }
             }
             else if (sender.Equals(this.stMaxEntry))
             {
                 if (double.TryParse(this.stMaxEntry.Text, out dHighST))
                 {
-                    if (dHighST >= 0.1 && dHighST <= 20)
+                    if (dHighST >= AlarmLevels.MinimumHighST && dHighST <= AlarmLevels.MaximumHighST)
                     {
                         if (dHighST <= Convert.ToDouble(this.stMinEntry.Text))
                         {
@@ -1107,8 +1107,8 @@ namespace Helios
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(Strings.AlarmLevelsPositiveStOutOfRange, 0.1, 20), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
-                        this.stMaxEntry.Text = 20.ToString("F1");
+                        MessageBox.Show(string.Format(Strings.AlarmLevelsPositiveStOutOfRange, AlarmLevels.MinimumHighST, AlarmLevels.MaximumHighST), Strings.AlarmLevels, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        this.stMaxEntry.Text = AlarmLevels.MaximumHighST.ToString("F1");
 
                         return false;
                     }
@@ -1116,7 +1116,7 @@ namespace Helios
                 else
                 {
                     bbError = true;
-                    this.stMaxEntry.Text = 20.ToString("F1");
+                    this.stMaxEntry.Text = AlarmLevels.DefaultHighLevelST.ToString("F1");
                 }
             }
 
