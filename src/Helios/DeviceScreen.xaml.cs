@@ -106,10 +106,10 @@ namespace Helios
                 // the suppression rules reach the viewer.
                 byte value = (byte)(alarmTypeA & 0x16);
 
-                if (leadsOff) value |= 0x01;
-                if (bpmRangeAlarm) value |= 0x08;
-                if (spo2RangeAlarm) value |= 0x40;
-                if (stRangeAlarm) value |= 0x20;
+                if (leadsOff) value |= AlarmCodes.TypeA.LeadsOff;
+                if (bpmRangeAlarm) value |= AlarmCodes.TypeA.BpmOutOfRange;
+                if (spo2RangeAlarm) value |= AlarmCodes.ToViewer.Spo2OutOfRange;
+                if (stRangeAlarm) value |= AlarmCodes.ToViewer.StOutOfRange;
 
                 // Bit 0x80 is always set, so this byte is never zero.
                 value |= 0x80;
@@ -443,7 +443,7 @@ namespace Helios
             else this.alarmTypeB = 0x00;
             // A cleared bit 0x40 means ST is negative. For example, a byte of 25 with the bit
             // clear gives -2.5. This must run after alarmTypeA has been assigned above.
-            if ((this.alarmTypeA & 0x40).Equals(0x00)) this.st *= -1.0;
+            if ((this.alarmTypeA & AlarmCodes.TypeA.SignalBitST).Equals(0x00)) this.st *= -1.0;
 
             // Byte 28 reports the device state. The low nibble is the curve it is using; a
             // mismatch with the local curve forces the configurations to be resent. Bit 0x20 is
@@ -1887,33 +1887,33 @@ namespace Helios
             // The order matters. Lead-off suppresses shock and asystole, shock suppresses
             // asystole, and both suppress the BPM and ST range alarms. Reordering these lines
             // changes which alarms are shown.
-            this.nurseCalling = Convert.ToBoolean(this.alarmTypeA & 0x10);
-            this.leadsOff = Convert.ToBoolean(this.alarmTypeA & 0x01) && bbMonitorECG;
-            bool bbShockIndicated = Convert.ToBoolean(this.alarmTypeA & 0x04) && !this.leadsOff && bbMonitorECG;
-            bool bbEcgAssystole = Convert.ToBoolean(this.alarmTypeA & 0x02) && !this.leadsOff && !bbShockIndicated && bbMonitorECG;
-            this.bpmRangeAlarm = Convert.ToBoolean(this.alarmTypeA & 0x08) && !bbShockIndicated && !bbEcgAssystole && bbMonitorBPM;
+            this.nurseCalling = Convert.ToBoolean(this.alarmTypeA & AlarmCodes.TypeA.PatientCalling);
+            this.leadsOff = Convert.ToBoolean(this.alarmTypeA & AlarmCodes.TypeA.LeadsOff) && bbMonitorECG;
+            bool bbShockIndicated = Convert.ToBoolean(this.alarmTypeA & AlarmCodes.TypeA.ShockIndicated) && !this.leadsOff && bbMonitorECG;
+            bool bbEcgAssystole = Convert.ToBoolean(this.alarmTypeA & AlarmCodes.TypeA.Asystole) && !this.leadsOff && !bbShockIndicated && bbMonitorECG;
+            this.bpmRangeAlarm = Convert.ToBoolean(this.alarmTypeA & AlarmCodes.TypeA.BpmOutOfRange) && !bbShockIndicated && !bbEcgAssystole && bbMonitorBPM;
 
             // typeAPhysAlarm and typeBPhysAlarm are read here before they are reassigned below.
             // Low battery is therefore held back using the previous second's physiological state.
-            bool bbLowBattery = Convert.ToBoolean(this.alarmTypeA & 0x20) && !this.typeAPhysAlarm && !this.typeBPhysAlarm;
+            bool bbLowBattery = Convert.ToBoolean(this.alarmTypeA & AlarmCodes.TypeA.LowBattery) && !this.typeAPhysAlarm && !this.typeBPhysAlarm;
 
-            this.stRangeAlarm = Convert.ToBoolean(this.alarmTypeA & 0x80) && !this.leadsOff && !bbShockIndicated && !bbEcgAssystole && bbMonitorST;
+            this.stRangeAlarm = Convert.ToBoolean(this.alarmTypeA & AlarmCodes.TypeA.StOutOfRange) && !this.leadsOff && !bbShockIndicated && !bbEcgAssystole && bbMonitorST;
             this.typeATechAlarm = this.leadsOff || bbLowBattery;
             this.typeAPhysAlarm = bbShockIndicated || bbEcgAssystole || this.bpmRangeAlarm || this.stRangeAlarm;
 
             // SPO2 technical states are ranked. An unplugged sensor hides no-finger, and both hide
             // the rest. Any type A physiological alarm hides all of them.
-            bool bbSensorUnplugged = Convert.ToBoolean(this.alarmTypeB & 0x20) && !this.typeAPhysAlarm && bbMonitorSpo2;
-            bool bbNoFinger = Convert.ToBoolean(this.alarmTypeB & 0x40) && !bbSensorUnplugged && !this.typeAPhysAlarm && bbMonitorSpo2;
-            bool bbSearchingFinger = Convert.ToBoolean(this.alarmTypeB & 0x10) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
-            bool bbSearchingPulse = Convert.ToBoolean(this.alarmTypeB & 0x08) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
-            bool bbSmallPulse = Convert.ToBoolean(this.alarmTypeB & 0x04) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
-            bool bbLostPulse = Convert.ToBoolean(this.alarmTypeB & 0x01) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
-            bool bbArtifact = Convert.ToBoolean(this.alarmTypeB & 0x02) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
+            bool bbSensorUnplugged = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.Spo2DisconectedSensor) && !this.typeAPhysAlarm && bbMonitorSpo2;
+            bool bbNoFinger = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.Spo2NoFinger) && !bbSensorUnplugged && !this.typeAPhysAlarm && bbMonitorSpo2;
+            bool bbSearchingFinger = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.Spo2LongSearch) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
+            bool bbSearchingPulse = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.Spo2SearchingSignal) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
+            bool bbSmallPulse = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.Spo2LowSignal) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
+            bool bbLostPulse = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.PulseLoss) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
+            bool bbArtifact = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.Artifact) && !bbSensorUnplugged && !bbNoFinger && !this.typeAPhysAlarm && bbMonitorSpo2;
             this.typeBTechAlarm = bbSensorUnplugged || bbNoFinger || bbSearchingFinger || bbSearchingPulse || bbSmallPulse || bbLostPulse || bbArtifact;
             // An SPO2 range alarm counts only when no SPO2 technical alarm is active and oximetry
             // is monitored.
-            this.spo2RangeAlarm = Convert.ToBoolean(this.alarmTypeB & 0x80) && !this.typeBTechAlarm && bbMonitorSPO2Oximetry;
+            this.spo2RangeAlarm = Convert.ToBoolean(this.alarmTypeB & AlarmCodes.TypeB.Spo2OutOfRange) && !this.typeBTechAlarm && bbMonitorSPO2Oximetry;
             this.typeBPhysAlarm = this.spo2RangeAlarm;
 
             #region === nurseCalling [MESSAGE] ===
