@@ -18,8 +18,7 @@ namespace Helios
         {
             // Throws if the "AccessConnectionString" entry is absent from the config file; each
             // call returns a new unopened connection that the caller must open and dispose.
-            string teste = ConfigurationManager.ConnectionStrings["AccessConnectionString"].ToString();
-            return (new OleDbConnection(teste));
+            return new OleDbConnection(ConfigurationManager.ConnectionStrings["AccessConnectionString"].ToString());
         }
 
 

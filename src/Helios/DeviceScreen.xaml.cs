@@ -51,7 +51,7 @@ namespace Helios
         /// </summary>
         public IMVersion CpuVersion { get { return cpuVersion; } }
         /// <summary>
-        /// Getter and Setter of active curve: IDK = 0, II = 1, V5 = 2, INOP = 3, DII = 4
+        /// Getter and Setter of active curve: a CurveCode, DII by default
         /// </summary>
         public byte Curve { 
             get { return curve; }
@@ -461,12 +461,10 @@ namespace Helios
             }
             else this.haveToSendConfigs = false;
 
-            DateTime dt = DateTime.Now;
-            TimeSpan ts = dt.Subtract(this.updateTime);
             // A gap longer than 10 s is not taken as a real update interval. The fixed 544 ms is
             // reported instead, so that a device returning after inactivity does not report its
             // idle time.
-            if (ts.TotalMilliseconds > 10000) this.timeBetweenUpdates = Constants.CompleteAcquisitionTime;
+            if (DateTime.Now.Subtract(this.updateTime).TotalMilliseconds > 10000) this.timeBetweenUpdates = Constants.CompleteAcquisitionTime;
             else this.timeBetweenUpdates = DateTime.Now.Subtract(this.updateTime).TotalMilliseconds;
             this.updateTime = DateTime.Now;
             // Receiving a packet ends the lost-package state, so HasLostPackage can report the
@@ -577,8 +575,8 @@ namespace Helios
             // ST limits go out in tenths. The low limit lies between -20 and -0.1, so it is
             // negated before the cast. For example, -2.5 becomes 25 and 2.5 becomes 25. The value
             // 200 is sent when ST is not monitored; -20 also maps to 200.
-            dataFrame[24] = bbMonitorECG && bbMonitorST != false ? (byte)(this.alarmLevels.LowST * -10) : (byte)200;
-            dataFrame[25] = bbMonitorECG && bbMonitorST != false ? (byte)(this.alarmLevels.HighST * 10) : (byte)200;
+            dataFrame[24] = bbMonitorECG && bbMonitorST ? (byte)(this.alarmLevels.LowST * -10) : (byte)200;
+            dataFrame[25] = bbMonitorECG && bbMonitorST ? (byte)(this.alarmLevels.HighST * 10) : (byte)200;
 
             // BPM limits go out low byte first. When BPM is off, 44 and 1 encode a high limit of
             // 300 and zeros a low limit of 0.
@@ -587,8 +585,8 @@ namespace Helios
             dataFrame[28] = bbMonitorBPM ? (byte)(this.alarmLevels.LowBPM & 0xFF) : (byte)0;
             dataFrame[29] = bbMonitorBPM ? (byte)((this.alarmLevels.LowBPM >> 8) & 0xFF) : (byte)0;
             // SPO2 limits are sent as they are, with 0 to 100 used when oximetry is off.
-            dataFrame[30] = bbMonitorSPO2 && bbMonitorSpo2Oximetry != false ? Convert.ToByte(this.alarmLevels.LowSPO2) : AlarmLevels.MinimumSPO2;
-            dataFrame[31] = bbMonitorSPO2 && bbMonitorSpo2Oximetry != false ? Convert.ToByte(this.alarmLevels.HighSPO2) : AlarmLevels.MaximumSPO2;
+            dataFrame[30] = bbMonitorSPO2 && bbMonitorSpo2Oximetry ? this.alarmLevels.LowSPO2 : AlarmLevels.MinimumSPO2;
+            dataFrame[31] = bbMonitorSPO2 && bbMonitorSpo2Oximetry ? this.alarmLevels.HighSPO2 : AlarmLevels.MaximumSPO2;
 
             // Any byte from index 18 on that equals the value used at index 0 is raised by one, so
             // that value never shows up again inside this range. The device then gets a value one

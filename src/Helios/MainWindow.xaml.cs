@@ -204,7 +204,7 @@ namespace Helios
                                         // Curves 64 and 80 are the blood pressure and temperature
                                         // screens, which carry no waveform, so no samples are
                                         // queued for them.
-                                        if (!viewer.BedId.Equals((UInt64)0) && (viewer.Curve != CurveCode.PANI && viewer.Curve != CurveCode.TEMP))
+                                        if (!viewer.BedId.Equals(0) && (viewer.Curve != CurveCode.PANI && viewer.Curve != CurveCode.TEMP))
                                         {
                                             if (viewer.BedId.Equals(ds1.ID))
                                             {
@@ -392,7 +392,7 @@ namespace Helios
                                         // stored zero-based.
                                         viewer.Page = (byte)(formatedFrame[17] - 1);
 
-                                        if (!viewer.BedId.Equals((UInt64)0))
+                                        if (!viewer.BedId.Equals(0))
                                         {
                                             if (!graphGrid.ShowingID.Equals(viewer.BedId))
                                             {
@@ -545,7 +545,7 @@ namespace Helios
                     {
                         OrderDeviceList(ds1);
 
-                        if (!viewer.BedId.Equals((UInt64)0))
+                        if (!viewer.BedId.Equals(0))
                         {
                             DeviceScreen ds2 = FindDeviceById(viewer.BedId);
                             // After reordering, the viewer's patient index is recomputed from its
@@ -803,9 +803,7 @@ namespace Helios
                         {
                             if (dev.IsTurningOff())
                             {
-                                DateTime nowTime1 = DateTime.Now;
-                                TimeSpan diffTime1 = nowTime1.Subtract(dev.UpdateTime);
-                                if (diffTime1.TotalMilliseconds >= Constants.TimeToTurnOff)
+                                if (DateTime.Now.Subtract(dev.UpdateTime).TotalMilliseconds >= Constants.TimeToTurnOff)
                                 {
                                     this.Dispatcher.Invoke(new Action(() =>
                                     {

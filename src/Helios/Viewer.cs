@@ -460,8 +460,8 @@ namespace Helios
 
             // The first list index of the current page; page 2 with 8 devices per page covers
             // indexes 16 to 23.
-            int frmPacket = this.page * Helios.Viewer.DEVICES_IN_PAGE;
-            for (int frm = frmPacket; frm < (frmPacket + Helios.Viewer.DEVICES_IN_PAGE); frm++)
+            int frmPacket = this.page * DEVICES_IN_PAGE;
+            for (int frm = frmPacket; frm < (frmPacket + DEVICES_IN_PAGE); frm++)
             {
                 if ((frm < deviceScreenList.Count) && (!deviceScreenList[frm].IsInactive()))
                 {
@@ -578,8 +578,8 @@ namespace Helios
 
             analysisPack[17] = FrameCodes.PatientsListNumber;
 
-            int frmPacket = this.page * Helios.Viewer.DEVICES_IN_PAGE;
-            for (int frm = 0; frm < Helios.Viewer.DEVICES_IN_PAGE; frm++)
+            int frmPacket = this.page * DEVICES_IN_PAGE;
+            for (int frm = 0; frm < DEVICES_IN_PAGE; frm++)
             {
                 // Slots beyond the end of the list or holding an inactive device get a presence
                 // flag of 0 and keep their zeroed fields.

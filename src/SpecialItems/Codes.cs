@@ -94,43 +94,43 @@ namespace SpecialItems
         /// <summary>
         /// code de courbe aucune courbe
         /// </summary>
-        public const byte NONE = (byte)0;
+        public const byte NONE = 0;
         /// <summary>
         /// code de courbe oxy
         /// </summary>
-        public const byte SPO2 = (byte)1;
+        public const byte SPO2 = 1;
         /// <summary>
         /// code de courbe DI
         /// </summary>
-        public const byte DI = (byte)2;
+        public const byte DI = 2;
         /// <summary>
         /// code de courbe DII
         /// </summary>
-        public const byte DII = (byte)4;
+        public const byte DII = 4;
         /// <summary>
         /// code de courbe DIII
         /// </summary>
-        public const byte DIII = (byte)8;
+        public const byte DIII = 8;
 
         /// <summary>
         /// code de courbe PANI
         /// </summary>
-        public const byte PANI = (byte)0x40;
+        public const byte PANI = 0x40;
 
         /// <summary>
         /// code de courbe TEMP
         /// </summary>
-        public const byte TEMP = (byte)0x50;
+        public const byte TEMP = 0x50;
 
         /// <summary>
         /// Masque pour filtrer le code de la courbe visualisée dans PMS
         /// </summary>
-        public const byte MonitorMask = (byte)0b0001111;        // on enlève Pani et Temp
+        public const byte MonitorMask = 0b0001111;        // on enlève Pani et Temp
 
         /// <summary>
         /// // Masque pour filtrer le code de la courbe visualisée dans le viewer
         /// </summary>
-        public const byte ViewerMask = (byte)0b0111111;        // on enlève Pani
+        public const byte ViewerMask = 0b0111111;        // on enlève Pani
     }
 
     /// <summary>
@@ -141,44 +141,44 @@ namespace SpecialItems
         /// <summary>
         /// flag ECG
         /// </summary>
-        public const byte ECG = (byte)0b00000001;
+        public const byte ECG = 0b00000001;
         /// <summary>
         /// flag oxy
         /// </summary>
-        public const byte OXI = (byte)0b00000010;
+        public const byte OXI = 0b00000010;
         /// <summary>
         /// flag bpm
         /// </summary>
-        public const byte BPM = (byte)0b00000100;
+        public const byte BPM = 0b00000100;
         /// <summary>
         /// flag ST
         /// </summary>
-        public const byte ST = (byte)0b00001000;
+        public const byte ST = 0b00001000;
         /// <summary>
         /// flag SpO2
         /// </summary>
-        public const byte SPO2 = (byte)0b00010000;
+        public const byte SPO2 = 0b00010000;
 
         /// <summary>
         /// Masque ECG
         /// </summary>
-        public const byte ECGMask = (byte)0b11111110;
+        public const byte ECGMask = 0b11111110;
         /// <summary>
         /// Masque Oxy
         /// </summary>
-        public const byte OXIMask = (byte)0b11111101;
+        public const byte OXIMask = 0b11111101;
         /// <summary>
         /// Masque BPM
         /// </summary>
-        public const byte BPMMask = (byte)0b11111011;
+        public const byte BPMMask = 0b11111011;
         /// <summary>
         /// Masque ST
         /// </summary>
-        public const byte STMask = (byte)0b11110111;
+        public const byte STMask = 0b11110111;
         /// <summary>
         /// Masque SpO2
         /// </summary>
-        public const byte SPO2Mask = (byte)0b11101111;
+        public const byte SPO2Mask = 0b11101111;
     }
 
     /// <summary>
@@ -208,52 +208,52 @@ namespace SpecialItems
         /// <summary>
         /// Commande de synchro du M2M
         /// </summary>
-        public const byte Sync = (byte)0b00100000;
+        public const byte Sync = 0b00100000;
 
         /// <summary>
         /// Commande de demande de mise en veille d'un NODE
         /// </summary>
-        public const byte TurnOff = (byte)0b01000000;
+        public const byte TurnOff = 0b01000000;
 
         /// <summary>
         /// Commande d'acquittement d'information
         /// </summary>
-        public const byte Ack = (byte)0b00010000;
+        public const byte Ack = 0b00010000;
 
         /// <summary>
         /// Commande d'activation de la mesure ECG
         /// </summary>
-        public const byte EnableEcgMonitoring = (byte)0b00000100;
+        public const byte EnableEcgMonitoring = 0b00000100;
 
         /// <summary>
         /// Commande d'activation de la mesure Oxy
         /// </summary>
-        public const byte EnableOxiMonitoring = (byte)0b00001000;
+        public const byte EnableOxiMonitoring = 0b00001000;
 
         /// <summary>
         /// Commande de désactivation de la mesure ECG
         /// </summary>
-        public const byte DisableEcgMonitoring = (byte)0b11111011;
+        public const byte DisableEcgMonitoring = 0b11111011;
 
         /// <summary>
         /// Commande pour demander un point manquant
         /// </summary>
-        public const byte AskForLostPackage = (byte)0b00000001;
+        public const byte AskForLostPackage = 0b00000001;
 
         /// <summary>
         /// Commande de désactivation de la mesure Oxy
         /// </summary>
-        public const byte DisableOxiMonitoring = (byte)0b11110111;
+        public const byte DisableOxiMonitoring = 0b11110111;
 
         /// <summary>
         /// Commande d'activation de la mesure PMS
         /// </summary>
-        public const byte EnablePmsMonitoring = (byte)0b00000010;
+        public const byte EnablePmsMonitoring = 0b00000010;
 
         /// <summary>
         /// Commande de désactivation de la mesure PMS
         /// </summary>
-        public const byte DisablePmsMonitoring = (byte)0b11111101;
+        public const byte DisablePmsMonitoring = 0b11111101;
     }
 
     /// <summary>
