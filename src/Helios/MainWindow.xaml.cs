@@ -1061,8 +1061,8 @@ namespace Helios
         /// </summary>
         private void SoundAlarm()
         {
-            SoundPlayer advPlayer = new SoundPlayer(Helios.Resources.Audio.TechnicalAlarm);
-            SoundPlayer istPlayer = new SoundPlayer(Helios.Resources.Audio.PhysiologicalAlarm);
+            SoundPlayer techPlayer = new SoundPlayer(Helios.Resources.Audio.TechnicalAlarm);
+            SoundPlayer physPlayer = new SoundPlayer(Helios.Resources.Audio.PhysiologicalAlarm);
             bool physPlaying = false;
             bool techPlaying = false;
             int targetState = 1;
@@ -1098,8 +1098,8 @@ namespace Helios
                         {
                             physPlaying = true;
                             techPlaying = false;
-                            advPlayer.Stop();
-                            istPlayer.PlayLooping();
+                            techPlayer.Stop();
+                            physPlayer.PlayLooping();
                         }
                     }
                     else
@@ -1107,7 +1107,7 @@ namespace Helios
                         if (physPlaying)
                         {
                             physPlaying = false;
-                            istPlayer.Stop();
+                            physPlayer.Stop();
                         }
 
                         if (techAlarm)
@@ -1116,14 +1116,14 @@ namespace Helios
                             {
                                 techPlaying = true;
                                 physPlaying = false;
-                                istPlayer.Stop();
-                                advPlayer.PlayLooping();
+                                physPlayer.Stop();
+                                techPlayer.PlayLooping();
                             }
                         }
                         else if (techPlaying)
                         {
                             techPlaying = false;
-                            advPlayer.Stop();
+                            techPlayer.Stop();
                         }
                     }
                 }
